@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.Common;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -66,5 +67,11 @@ public class UtilsTests(Serveur serveur) : IClassFixture<Serveur>
         Utils.Synchroniser(sdf);
         Assert.Equal(["Réplication de fusion 25.5", "Développer pour Windows Mobile 30"],
             Livres(Utils.SQLServerCompactEdition("Data Source=" + sdf, 12m, 35m)));
+
+        // copie sans table Livres : la requête échoue et le fichier ne reste pas ouvert
+        string vide = Path.Combine(serveur.Dossier, "vide.sdf");
+        Assert.ThrowsAny<DbException>(() => Utils.SQLServerCompactEdition("Data Source=" + vide, 12m, 35m));
+        SqliteConnection.ClearAllPools();
+        Assert.DoesNotContain(vide, Directory.GetFiles("/proc/self/fd").Select(fd => new FileInfo(fd).LinkTarget));
     }
 }

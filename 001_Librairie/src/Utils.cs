@@ -18,7 +18,7 @@ namespace Librairie
         {
             DataSet ds = new DataSet();
 
-            SqlConnection connexion = new SqlConnection(chaineConnexion);
+            using SqlConnection connexion = new SqlConnection(chaineConnexion);
 
             // ouvre la connexion
             connexion.Open();
@@ -51,7 +51,7 @@ namespace Librairie
         public static void Synchroniser(string sdfFile)
         { 
             // 00 Création du réplicateur.
-            SqlCeReplication repl = new SqlCeReplication();
+            using SqlCeReplication repl = new SqlCeReplication();
 
             // 01 Adresse du serveur.
             repl.InternetUrl = "http://dbserver.example/SQLCE/sqlcesa35.DLL/sqlcesa35.dll";
@@ -93,7 +93,7 @@ namespace Librairie
         {
             DataSet ds = new DataSet();
 
-            SqlCeConnection connexion = new SqlCeConnection(chaineConnexion);
+            using SqlCeConnection connexion = new SqlCeConnection(chaineConnexion);
 
             // ouvre la connexion
             connexion.Open();

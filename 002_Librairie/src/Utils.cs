@@ -15,7 +15,7 @@ namespace Librairie
         public static DataSet SQLServer2008(string chaineConnexion, decimal prixMini, decimal prixMaxi)
         {
             DataSet JeuDonnees = new DataSet() ;
-            SqlConnection Cnn = new SqlConnection(chaineConnexion);
+            using SqlConnection Cnn = new SqlConnection(chaineConnexion);
             Cnn.Open();
             SqlCommand Cmd = Cnn.CreateCommand();
             Cmd.CommandText = "ListeLivres";
@@ -26,15 +26,13 @@ namespace Librairie
             // Both readers fill a table named "ListeDesLivres", so the caller can bind either
             // result the same way.
             Dtp.Fill(JeuDonnees, "ListeDesLivres");
-            // Close is skipped if Open or Fill throws, so a failed query leaves the connection
-            // open.
             Cnn.Close();
             return JeuDonnees ;
         }
         public static void Synchroniser(string sdfFile)
         {
             //updates the local db with the latest values in the server's sql server db
-            SqlCeReplication repl = new SqlCeReplication();
+            using SqlCeReplication repl = new SqlCeReplication();
             repl.InternetUrl = "http://dbserver.example/SQLCE/sqlcesa35.DLL/sqlcesa35.dll";
             repl.Publisher = "dbserver.example\\SQL2008";
             repl.PublisherDatabase = "bMSPress";
@@ -54,7 +52,7 @@ namespace Librairie
         public static DataSet SQLServerCompactEdition(string chaineConnexion, decimal prixMini, decimal prixMaxi)
         {
             DataSet JeuDonnees = new DataSet() ;
-            SqlCeConnection Cnn = new SqlCeConnection (chaineConnexion);
+            using SqlCeConnection Cnn = new SqlCeConnection (chaineConnexion);
             Cnn.Open();
             SqlCeCommand Cmd = Cnn.CreateCommand();
             // The compact engine has no stored procedures, so the query text comes from the

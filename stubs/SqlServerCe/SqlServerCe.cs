@@ -25,7 +25,7 @@ namespace System.Data.SqlServerCe
         public SqlCeDataAdapter(SqlCeCommand commande) { SelectCommand = commande; }
     }
 
-    public class SqlCeReplication
+    public class SqlCeReplication : IDisposable
     {
         public string InternetUrl { get; set; }
         public string Publisher { get; set; }
@@ -42,6 +42,9 @@ namespace System.Data.SqlServerCe
             using var connexion = new SqliteConnection(SubscriberConnectionString);
             connexion.Open();
         }
+
+        // rien à libérer : chaque appel ferme sa propre connexion
+        public void Dispose() { }
 
         // fusionne la base du publisher (SQLSERVER_DATA/<PublisherDatabase>.db) dans celle de l'abonné
         public void Synchronize()
