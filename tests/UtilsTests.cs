@@ -19,7 +19,7 @@ public sealed class Serveur : IDisposable
     {
         // le serveur et le stand-in SqlServerCe des tests lisent le même dossier
         Environment.SetEnvironmentVariable("SQLSERVER_DATA", Dossier);
-        processus = Process.Start(new ProcessStartInfo("dotnet", ["SqlServer.dll", "0", "../../../../001_Librairie/bMSPress.sql"]) { RedirectStandardOutput = true });
+        processus = Process.Start(new ProcessStartInfo("dotnet", ["SqlServer.dll", "0", "../../../../Librairie/bMSPress.sql"]) { RedirectStandardOutput = true });
         ChaineConnexion = $"Data Source=127.0.0.1,{processus.StandardOutput.ReadLine()};Initial Catalog=bMSPress;User ID=sa;Password=x";
     }
 
